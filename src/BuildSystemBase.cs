@@ -281,7 +281,7 @@ public class BuildSystemBase : MonoBehaviour
         }
         else
         {
-            this.conveyPathing.PreBuildPath(positions.ToArray(), true, true, -1);
+            this.conveyPathing.PreBuildPath(positions.ToArray(), true, true);
         }
     }
     private void HighLightAllCells(Vector3[] worldPos)

@@ -461,6 +461,8 @@ public class ConveyPathing : MonoBehaviour {
         // override.
         if (_speed > 0) { machine.speed = _speed; }
         if (_speedMultiplier > 0) { machine.speed *= _speedMultiplier; }
+        // Heights go on before the ports are set, so they sit on the raised belt; 0 or less keeps the prefab's.
+        machine.SetBeltAndBarsHeight(Mathf.Max(_beltsPosY, 0f), _sideBarsHeight > 0 ? _sideBarsHeight : 1f);
         machine.StartOperating();
 
         factoryManager.PlaceItemInGrid(machine);
