@@ -598,7 +598,7 @@ public class FactoryManager {
                     ConnectionType expectedConnectionType = objectToPlace.ExpectedConnectionType(conn.Key);
                     ConnectionType currentConType = conn.Value == null ? ConnectionType.none : conn.Value.myType;
 
-                    if (expectedConnectionType != ConnectionType.none && expectedConnectionType != currentConType) {
+                    if (expectedConnectionType != ConnectionType.any && expectedConnectionType != currentConType) {
                         placementResult.canBePlaced = false;
                         placementResult.incompatibleConnections++;
                     }
