@@ -254,10 +254,14 @@ public class PlayerMovement : MonoBehaviour
     //ESC - Main behaviour
     public void OnExit()
     {
-        // ESC closes any open panel, or opens the in-game menu when none is showing.
+        // ESC closes any open panel, else leaves building or demolishing, else opens the in-game menu.
         if (isShowingUI)
         {
             uiManager.SetUIState(UIManager.UIState.none);
+        }
+        else if (buildSystem.active)
+        {
+            buildSystem.OnExit();
         }
         else
         {

@@ -1,0 +1,27 @@
+using System.Collections.Generic;
+using System.Linq;
+using UnityEngine;
+using Xunit;
+
+public class FlowTests
+{
+    [Fact]
+    public void TheExtractorFeedsBothBeltsAndTheDestroyerConsumesTheItems()
+    {
+        Play.Factory();
+        Play.Place(1, 2, 2);
+        Play.Belt(2, 4, 2, 7);
+        Play.Belt(3, 4, 3, 7);
+        Play.Place(2, 2, 8);
+        Engine.Run("wait 8");
+
+        MachineBase extractor = Play.At(2, 2), destroyer = Play.At(2, 8);
+        Assert.Equal(new[] { "Item-Ore" }, Enumerable.Range(4, 4).SelectMany(j => Play.At(2, j).ItemsIn).Select(i => i.itemName).Distinct());
+        Assert.Equal(new[] { "Item-Plate" }, Enumerable.Range(4, 4).SelectMany(j => Play.At(3, j).ItemsIn).Select(i => i.itemName).Distinct());
+        Assert.True(Play.Get<int>(destroyer, "totalItemsInput") > 10);
+        Assert.True(destroyer.itemsInCount <= 2);
+        Assert.True(Play.Get<float>(extractor, "itemsOutputedPerMinute") > 0);
+        Assert.Equal(22, Play.Get<List<Item>>(ItemsBuffer.Instance, "allItems").Count);
+        Assert.Empty(Engine.Errors);
+    }
+}

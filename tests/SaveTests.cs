@@ -1,0 +1,47 @@
+using System.IO;
+using System.Linq;
+using System.Text.Json;
+using UnityEngine;
+using Xunit;
+
+public class SaveTests
+{
+    static void Save(string name) => Engine.Run("SaveLoadUI", "type FileNameInput " + name, "click UIManager OnSaveBtnClicked");
+
+    [Fact]
+    public void ASavedFactoryLoadsBackWithItsItemsAndCamera()
+    {
+        Play.Factory();
+        Play.Place(1, 2, 2);
+        Play.Belt(2, 4, 2, 7);
+        Play.Place(2, 2, 8);
+        Engine.Run("wait 3", "MoveKeyboard 0 1", "MoveKeyboard 0 0", "wait 0.1");
+        Vector3 rig = CameraManager.Instance.transform.position;
+        Save("first");
+        string first = File.ReadAllText(Path.Combine(Play.DataFolder, "first.fact"));
+        Save("second");
+        Save("first");
+        Save("");
+        Assert.Equal(first, File.ReadAllText(Path.Combine(Play.DataFolder, "first.fact")));
+
+        Play.Factory(keepSaves: true);
+        Engine.Run("SaveLoadUI", "click FileRow OnClick");
+        Assert.Equal("second", Play.Get<TMPro.TMP_InputField>(UIManager.Instance, "fileNameOutput").text);
+        Engine.Run("type FileNameInput first.fact");
+        Engine.Type("click UIManager OnLoadBtnClicked");
+
+        JsonElement[] machines = JsonDocument.Parse(first).RootElement.GetProperty("SceneSaveData").GetProperty("Machines").EnumerateArray().ToArray();
+        Assert.Equal(6, machines.Length);
+        foreach (JsonElement saved in machines)
+        {
+            JsonElement cell = saved.GetProperty("gridAddress");
+            MachineBase machine = Play.At(cell.GetProperty("x").GetInt32(), cell.GetProperty("z").GetInt32());
+            Assert.Equal(saved.GetProperty("MachineName").GetString(), machine.uniqueName);
+            Assert.Equal(saved.GetProperty("ItemsIn").EnumerateArray().Select(i => i.GetProperty("pathPosition").GetSingle()), machine.ItemsIn.Select(i => i.itemPathPosition));
+        }
+        Assert.True(machines.Sum(m => m.GetProperty("ItemsIn").GetArrayLength()) > 4);
+        Engine.Run("wait 0.1");
+        Assert.Equal(rig, CameraManager.Instance.transform.position);
+        Assert.Empty(Engine.Errors);
+    }
+}
