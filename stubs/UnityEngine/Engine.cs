@@ -167,7 +167,13 @@ namespace UnityEngine
             if (method == null) return false;
             try
             {
-                method.Invoke(script, method.GetParameters().Length == 0 ? null : new[] { value });
+                ParameterInfo[] parameters = method.GetParameters();
+                // A button's text argument is read as the number the method takes.
+                if (value is string text && parameters.Length == 1 && parameters[0].ParameterType != typeof(string))
+                {
+                    value = System.Convert.ChangeType(text, parameters[0].ParameterType, CultureInfo.InvariantCulture);
+                }
+                method.Invoke(script, parameters.Length == 0 ? null : new[] { value });
             }
             catch (TargetInvocationException e)
             {
