@@ -49,12 +49,16 @@ public static class Play
     public static MachineBase At(int i, int j) =>
         Build.factoryManager.GetMachineGridPos(new Vector3Int(i, 0, j), out MachineBase machine) ? machine : null;
 
-    public static T Get<T>(object target, string field)
+    public static T Get<T>(object target, string field) => (T)Field(target, field).GetValue(target);
+
+    public static void Set(object target, string field, object value) => Field(target, field).SetValue(target, value);
+
+    static FieldInfo Field(object target, string field)
     {
         for (System.Type t = target.GetType(); t != null; t = t.BaseType)
         {
             FieldInfo f = t.GetField(field, BindingFlags.Instance | BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly);
-            if (f != null) return (T)f.GetValue(target);
+            if (f != null) return f;
         }
         throw new System.MissingFieldException(field);
     }

@@ -45,3 +45,34 @@ public class SaveTests
         Assert.Empty(Engine.Errors);
     }
 }
+
+public class ResaveTests
+{
+    [Fact]
+    public void LoadAndResaveAllLoadsEachSaveAndSavesItAgain()
+    {
+        Play.Factory();
+        Play.Place(1, 2, 2);
+        Engine.Run("SaveLoadUI", "type FileNameInput alpha", "click UIManager OnSaveBtnClicked");
+        Play.Place(2, 6, 6);
+        Engine.Run("SaveLoadUI", "type FileNameInput beta", "click UIManager OnSaveBtnClicked");
+        string a = Path.Combine(Play.DataFolder, "alpha.fact"), b = Path.Combine(Play.DataFolder, "beta.fact");
+        File.SetLastWriteTime(a, System.DateTime.Now.AddMinutes(-5));
+        File.SetLastWriteTime(b, System.DateTime.Now.AddMinutes(-4));
+
+        Play.Start(keepSaves: true);
+        Engine.Run("click MainMenu OnPlayBtnClick");
+        Play.Set(Object.FindAnyObjectByType<LoadAndResaveAll>(), "runOnStart", true);
+        Engine.Run("wait 3");
+        Assert.Equal("Destroyer", Play.At(6, 6).uniqueName);
+        Engine.Run("wait 10");
+        Assert.Contains("Saved: beta", Play.Output.ToString());
+        Assert.True(File.GetLastWriteTime(b) > System.DateTime.Now.AddMinutes(-1));
+
+        Engine.Run("wait 10");
+        Assert.True(File.GetLastWriteTime(a) > System.DateTime.Now.AddMinutes(-1));
+        Assert.Null(Play.At(6, 6));
+        Assert.Equal("Extractor", Play.At(2, 2).uniqueName);
+        Assert.Empty(Engine.Errors);
+    }
+}
