@@ -9,10 +9,8 @@ public class FlowTests
     public void TheExtractorFeedsBothBeltsAndTheDestroyerConsumesTheItems()
     {
         Play.Factory();
-        Play.Place(1, 2, 2);
-        Play.Belt(2, 4, 2, 7);
+        Play.ExtractorToDestroyer();
         Play.Belt(3, 4, 3, 7);
-        Play.Place(2, 2, 8);
         Engine.Run("wait 8");
 
         MachineBase extractor = Play.At(2, 2), destroyer = Play.At(2, 8);

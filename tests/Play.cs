@@ -44,6 +44,14 @@ public static class Play
     public static void Belt(int fromI, int fromJ, int toI, int toJ) =>
         Engine.Run("SelectSlot0", Cell(fromI, fromJ), "MouseActionButton 1", Cell(toI, toJ), "MouseActionButton 0");
 
+    // An extractor on cells (2..3, 2..3) whose first output feeds a belt up to a destroyer on (2..3, 8..9).
+    public static void ExtractorToDestroyer()
+    {
+        Place(1, 2, 2);
+        Belt(2, 4, 2, 7);
+        Place(2, 2, 8);
+    }
+
     public static BuildSystemBase Build => GameManager.Instance.BuildSystemBase;
 
     public static MachineBase At(int i, int j) =>

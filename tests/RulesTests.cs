@@ -89,9 +89,7 @@ public class RulesTests
     public void AMergerTakesItemsFromBothInputsAndASplitterSharesThemOut()
     {
         Play.Factory();
-        Play.Place(1, 2, 2);
-        Play.Belt(2, 4, 2, 7);
-        Play.Place(2, 2, 8);
+        Play.ExtractorToDestroyer();
         Engine.Run("ModifierOverlap 1");
         Play.Belt(3, 4, 2, 6);
         Engine.Run("ModifierOverlap 0");

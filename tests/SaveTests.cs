@@ -12,9 +12,7 @@ public class SaveTests
     public void ASavedFactoryLoadsBackWithItsItemsAndCamera()
     {
         Play.Factory();
-        Play.Place(1, 2, 2);
-        Play.Belt(2, 4, 2, 7);
-        Play.Place(2, 2, 8);
+        Play.ExtractorToDestroyer();
         Engine.Run("wait 3", "MoveKeyboard 0 1", "MoveKeyboard 0 0", "wait 0.1");
         Vector3 rig = CameraManager.Instance.transform.position;
         Save("first");

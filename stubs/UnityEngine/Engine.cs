@@ -488,10 +488,12 @@ namespace UnityEngine
                         break;
                     case "type":
                         string[] words = line.Trim().Split(' ', 3);
-                        Named(parts[1])?.GetComponent<TMP_InputField>().Let(f => f.text = words.Length > 2 ? words[2] : "");
+                        TMP_InputField field = Named(parts[1])?.GetComponent<TMP_InputField>();
+                        if (field != null) field.text = words.Length > 2 ? words[2] : "";
                         break;
                     case "slide":
-                        Named(parts[1])?.GetComponent<Slider>().Let(s => s.value = Number(parts[2]));
+                        Slider slider = Named(parts[1])?.GetComponent<Slider>();
+                        if (slider != null) slider.value = Number(parts[2]);
                         break;
                     default:
                         object value = parts.Length == 1 ? 1f : parts.Length == 2 ? Number(parts[1]) : (object)new Vector2(Number(parts[1]), Number(parts[2]));
@@ -507,11 +509,6 @@ namespace UnityEngine
         }
 
         static float Number(string text) => float.Parse(text, CultureInfo.InvariantCulture);
-
-        static void Let<T>(this T target, System.Action<T> act)
-        {
-            if (target != null) act(target);
-        }
 
         static GameObject Named(string name)
         {
