@@ -39,6 +39,7 @@ public class BuildTests
         Assert.Equal("Turn1bONNI", Play.At(3, 5).uniqueName);
         Assert.Equal("Merge2aIINO", Play.At(4, 6).uniqueName);
         Assert.Equal("Turn1aNNOI", Play.At(8, 6).uniqueName);
+        Assert.Equal(1.25f, Play.At(2, 5).transform.Find("Visual").Find("belt").position.y);
         Assert.Equal(10, Play.Build.factoryManager.constructedMachines.Count);
         MachineBase extractor = Play.At(4, 4);
         Assert.All(Play.Get<System.Collections.Generic.List<OutputPoint>>(extractor, "outputPoints"), o => Assert.NotNull(o.inputPoint));

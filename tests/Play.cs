@@ -18,6 +18,8 @@ public static class Play
     {
         if (!keepSaves || DataFolder == null)
         {
+            string previous = System.Environment.GetEnvironmentVariable("XDG_CONFIG_HOME");
+            if (DataFolder != null && Directory.Exists(previous)) Directory.Delete(previous, true);
             string config = Path.Combine(Path.GetTempPath(), "factory-tests-" + Path.GetRandomFileName());
             System.Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", config);
             DataFolder = Path.Combine(config, "unity3d", "Factory");
