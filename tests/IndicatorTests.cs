@@ -11,7 +11,7 @@ public class IndicatorTests
         Play.Factory();
         Engine.Run("SelectSlot1", Play.Cell(2, 2));
         MachineBase preview = Play.Get<MachineBase>(Play.Build, "machineVisual");
-        Assert.Equal(new[] { "arrowOutput", "arrowOutput" }, preview.GetComponentsInChildren<DirectionalArrow>().Select(a => a.name));
+        Assert.Equal(new[] { "arrowOutput", "arrowOutput" }, preview.gameObject.GetComponentsInChildren<DirectionalArrow>().Select(a => a.name));
 
         Engine.Run("MouseActionButton 1", "MouseActionButton 0");
         List<OutputPoint> outputs = Play.Get<List<OutputPoint>>(Play.At(2, 2), "outputPoints");
