@@ -53,7 +53,8 @@ public class BuildTests
         Play.Place(1, 2, 2);
         Play.Belt(2, 4, 2, 9);
         Engine.Run("wait 2");
-        int pooled = Play.Get<System.Collections.Generic.Dictionary<int, System.Collections.Generic.List<Item>>>(ItemsBuffer.Instance, "buffer").Values.Sum(l => l.Count);
+        int Pooled() => Play.Get<System.Collections.Generic.Dictionary<int, System.Collections.Generic.List<Item>>>(ItemsBuffer.Instance, "buffer").Values.Sum(l => l.Count);
+        int pooled = Pooled();
         int onBelts = Enumerable.Range(4, 6).Sum(j => Play.At(2, j).itemsInCount);
         Assert.True(onBelts > 0);
 
@@ -62,7 +63,7 @@ public class BuildTests
         Assert.All(Enumerable.Range(4, 6), j => Assert.Null(Play.At(2, j)));
         Assert.NotNull(Play.At(2, 2));
         Assert.False(Play.Build.active);
-        Assert.Equal(pooled + onBelts, Play.Get<System.Collections.Generic.Dictionary<int, System.Collections.Generic.List<Item>>>(ItemsBuffer.Instance, "buffer").Values.Sum(l => l.Count));
+        Assert.Equal(pooled + onBelts, Pooled());
         Assert.Empty(Engine.Errors);
     }
 }

@@ -237,11 +237,13 @@ namespace UnityEngine
             }
         }
 
-        internal static T Find<T>() where T : Object =>
-            gameObjects.Where(g => !g.destroyed && g.activeInHierarchy).SelectMany(g => g.components.OfType<T>()).FirstOrDefault();
+        // Components of live, active objects, in creation order.
+        static IEnumerable<T> Active<T>() =>
+            gameObjects.Where(g => !g.destroyed && g.activeInHierarchy).SelectMany(g => g.components.OfType<T>());
 
-        internal static IEnumerable<T> AllComponents<T>() =>
-            gameObjects.Where(g => !g.destroyed && g.activeInHierarchy).SelectMany(g => g.components.OfType<T>()).ToList();
+        internal static T Find<T>() where T : Object => Active<T>().FirstOrDefault();
+
+        internal static IEnumerable<T> AllComponents<T>() => Active<T>().ToList();
 
         internal static GameObject FindActive(string name) =>
             gameObjects.FirstOrDefault(g => !g.destroyed && g.activeInHierarchy && g.name == name);
