@@ -375,9 +375,9 @@ public class PlayerMovement : MonoBehaviour
 
     public void OnQuitGame()
     {
-        // Reactivates the main menu before loading scene 0.
+        // Reactivates the main menu before loading the main menu scene.
         MainMenu.Instance.gameObject.SetActive(true);
-        SceneManager.LoadScene(0);
+        SceneLoader.Instance.LoadScene("2-MainMenu");
     }
 
     public void OnSelectSlot0()

@@ -70,15 +70,19 @@ public class MenuTests
     }
 
     [Fact]
-    public void QuitGameLoadsSceneZeroWithTheMainMenuActive()
+    public void QuitGameBringsTheMainMenuBackAndPlayOpensTheFactoryAgain()
     {
         Play.Factory();
-        Engine.Run("QuitGame");
+        Engine.Run("QuitGame", "wait 1.5");
 
-        Assert.Equal(1, SceneManager.sceneCount);
-        Assert.Equal("0-Managers", SceneManager.GetActiveScene().name);
+        Assert.Equal("2-MainMenu", SceneManager.GetActiveScene().name);
+        Assert.True(UIManager.Instance.isShowingMainMenu);
         Assert.True(MainMenu.Instance.gameObject.activeInHierarchy);
         Assert.Null(Object.FindAnyObjectByType<BuildSystemBase>());
+
+        Engine.Run("click MainMenu OnPlayBtnClick", "wait 0.1");
+        Play.Place(1, 2, 2);
+        Assert.Equal("Extractor", Play.At(2, 2).uniqueName);
         Assert.Empty(Engine.Errors);
     }
 
