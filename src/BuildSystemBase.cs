@@ -516,6 +516,7 @@ public class BuildSystemBase : MonoBehaviour
         if (machine == null) { throw new Exception("No machine and no item to create"); }
         machine.StartOperating();
         this.factoryManager.PlaceItemInGrid(machine, out plResult, overlapConveyorsOnConstruction, forcePlacement);
+        if (!plResult.canBePlaced) { machine.DestroySelf(); }
     }
 
 

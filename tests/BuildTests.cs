@@ -21,6 +21,8 @@ public class BuildTests
         Play.Place(1, 19, 19);
         Assert.Null(Play.At(7, 6));
         Assert.Null(Play.At(19, 19));
+        Engine.Run("Exit");
+        Assert.Null(Object.FindAnyObjectByType<MachineResourceExtractor>());
         Assert.Empty(Engine.Errors);
     }
 
