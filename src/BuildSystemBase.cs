@@ -256,7 +256,7 @@ public class BuildSystemBase : MonoBehaviour
         }
         else if (this.selectedItemIndex == 0)
         {
-            this.conveyPathing.BuildPath(positions, true, true, -1, GameManager.Instance.playerGameSpeedMultiplier, this.beltsPosY, this.sideBarsHeight);
+            this.conveyPathing.BuildPath(positions, true, true, -1, -1, this.beltsPosY, this.sideBarsHeight);
         }
         else
         {
@@ -496,7 +496,6 @@ public class BuildSystemBase : MonoBehaviour
         if (tmp.GetComponent<MachineBase>() != null)
         {
             machine = tmp.GetComponent<MachineBase>();
-            machine.speed *= GameManager.Instance.playerGameSpeedMultiplier;
         }
         else
         {
@@ -732,13 +731,12 @@ public class BuildSystemBase : MonoBehaviour
             }
         }
         machine = Instantiate(_itemData.ItemPrefab, pos, _rotation).GetComponent<MachineBase>();
-        // Speeds of zero or less mean no saved speed, so the prefab default is kept; either way
-        // the player speed multiplier is applied on top, as CreateMachine does.
+        // Speeds of zero or less mean no saved speed, so the prefab default is kept; the player
+        // speed multiplier is applied by the machines each tick.
         if (_speed > 0)
         {
             machine.speed = _speed;
         }
-        machine.speed *= GameManager.Instance.playerGameSpeedMultiplier;
         machine.StartOperating();
         this.factoryManager.PlaceItemInGrid(machine);
         return machine;

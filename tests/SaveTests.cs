@@ -12,6 +12,7 @@ public class SaveTests
     public void ASavedFactoryLoadsBackWithItsItemsAndCamera()
     {
         Play.Factory();
+        Engine.Run("click GameManager SetGlobalSpeedMultiplier 2");
         Play.ExtractorToDestroyer();
         Engine.Run("wait 3", "MoveKeyboard 0 1", "MoveKeyboard 0 0", "wait 0.1");
         Vector3 rig = CameraManager.Instance.transform.position;
@@ -35,6 +36,8 @@ public class SaveTests
             JsonElement cell = saved.GetProperty("gridAddress");
             MachineBase machine = Play.At(cell.GetProperty("x").GetInt32(), cell.GetProperty("z").GetInt32());
             Assert.Equal(saved.GetProperty("MachineName").GetString(), machine.uniqueName);
+            Assert.Equal(8f, saved.GetProperty("speed").GetSingle());
+            Assert.Equal(8f, machine.speed);
             Assert.Equal(saved.GetProperty("ItemsIn").EnumerateArray().Select(i => i.GetProperty("pathPosition").GetSingle()), machine.ItemsIn.Select(i => i.itemPathPosition));
         }
         Assert.True(machines.Sum(m => m.GetProperty("ItemsIn").GetArrayLength()) > 4);
