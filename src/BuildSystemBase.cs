@@ -737,6 +737,7 @@ public class BuildSystemBase : MonoBehaviour
         {
             machine.speed = _speed;
         }
+        if (machine.isConveyorBelt) { machine.SetBeltAndBarsHeight(this.beltsPosY, this.sideBarsHeight); }
         machine.StartOperating();
         this.factoryManager.PlaceItemInGrid(machine);
         return machine;

@@ -41,6 +41,7 @@ public class SaveTests
             Assert.Equal(saved.GetProperty("ItemsIn").EnumerateArray().Select(i => i.GetProperty("pathPosition").GetSingle()), machine.ItemsIn.Select(i => i.itemPathPosition));
         }
         Assert.True(machines.Sum(m => m.GetProperty("ItemsIn").GetArrayLength()) > 4);
+        Assert.Equal(1.25f, Play.At(2, 4).transform.Find("Visual").Find("belt").position.y);
         Engine.Run("wait 0.1");
         Assert.Equal(rig, CameraManager.Instance.transform.position);
         Assert.Empty(Engine.Errors);
