@@ -217,8 +217,9 @@ public class SaveSystem : MonoBehaviour
 
         foreach (FileInfo file in info)
         {
-            // Drops the 5-character ".fact". The settings file also matches "*.fact", so it
-            // appears in this list.
+            // Drops the 5-character ".fact". The settings file also matches "*.fact", so it is
+            // left out.
+            if (file.Name == playerPrefsSaveFile) { continue; }
             string fn = file.Name.Substring(0, file.Name.Length - 5);
             saveFiles.Add(new SaveFile(fn, file.LastWriteTime.ToShortDateString() + " " + file.LastWriteTime.ToShortTimeString()));
         }

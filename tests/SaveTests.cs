@@ -58,7 +58,8 @@ public class ResaveTests
         Engine.Run("SaveLoadUI", "type FileNameInput alpha", "click UIManager OnSaveBtnClicked");
         Play.Place(2, 6, 6);
         Engine.Run("SaveLoadUI", "type FileNameInput beta", "click UIManager OnSaveBtnClicked");
-        string a = Path.Combine(Play.DataFolder, "alpha.fact"), b = Path.Combine(Play.DataFolder, "beta.fact");
+        Engine.Run("click UIManager OnOpenOptionsMenu", "click UIManager OnOptionsApplyChanges");
+        string a = Path.Combine(Play.DataFolder, "alpha.fact"), b = Path.Combine(Play.DataFolder, "beta.fact"), prefs = File.ReadAllText(Path.Combine(Play.DataFolder, "PlayerPrefs.fact"));
         File.SetLastWriteTime(a, System.DateTime.Now.AddMinutes(-5));
         File.SetLastWriteTime(b, System.DateTime.Now.AddMinutes(-4));
 
@@ -75,6 +76,7 @@ public class ResaveTests
         Assert.True(File.GetLastWriteTime(a) > System.DateTime.Now.AddMinutes(-1));
         Assert.Null(Play.At(6, 6));
         Assert.Equal("Extractor", Play.At(2, 2).uniqueName);
+        Assert.Equal(prefs, File.ReadAllText(Path.Combine(Play.DataFolder, "PlayerPrefs.fact")));
         Assert.Empty(Engine.Errors);
     }
 }
