@@ -27,6 +27,8 @@ public class ViewTests
 
         Engine.Run("MouseMoveButton 1", "mouse 960 540", "mouse 760 540", "MouseMoveButton 0", "wait 0.1");
         Assert.Equal(start.x + 40, rig.position.x, 1);
+        Engine.Run("MouseLookButton 1", "mouse 960 540", "mouse 1060 540", "wait 1", "MouseLookButton 0");
+        Assert.Equal(5f, rig.eulerAngles.y, 1);
         Engine.Run("MoveKeyboard 1 0", "wait 1", "MoveKeyboard 0 0");
         Assert.Equal(480f, rig.position.x);
         Engine.Run("ModifierOverlap 1", "ModifierVerticalRotate 1");

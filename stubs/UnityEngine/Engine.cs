@@ -30,6 +30,7 @@ namespace UnityEngine
         static readonly SceneData keptScene = new SceneData { name = "DontDestroyOnLoad", buildIndex = -1 };
         static SceneData buildingScene;
         static int building;
+        static int mouseStillAt;
 
         static readonly List<GameObject> gameObjects = new List<GameObject>();
         static readonly List<MonoBehaviour> scripts = new List<MonoBehaviour>();
@@ -57,7 +58,7 @@ namespace UnityEngine
             gameObjects.Clear(); scripts.Clear(); byId.Clear(); destroyQueue.Clear(); coroutines.Clear();
             sceneOperations.Clear(); loadedScenes.Clear(); buildList.Clear();
             activeScene = null; singleLoad = null; building = 0; buildingScene = null;
-            frameCount = 0; Time.time = 0; quitRequested = false; Errors.Clear();
+            frameCount = 0; mouseStillAt = 0; Time.time = 0; quitRequested = false; Errors.Clear();
             Input.Reset(); Resources.Reset(); SceneManager.ClearHandlers();
         }
 
@@ -118,6 +119,8 @@ namespace UnityEngine
         {
             frameCount++;
             Time.time = frameCount * FrameTime;
+            // A mouse moved on the last frame and not since reports no movement, as a still mouse does.
+            if (frameCount == mouseStillAt) SendAction("MouseMove", Vector2.zero, false);
             scripts.RemoveAll(s => s.destroyed);
             List<MonoBehaviour> ordered = scripts.OrderBy(Order).ToList();
             foreach (MonoBehaviour s in ordered)
@@ -481,6 +484,7 @@ namespace UnityEngine
                         Vector3 delta = position - Input.mousePosition;
                         Input.mousePosition = position;
                         SendAction("MouseMove", new Vector2(delta.x, delta.y));
+                        mouseStillAt = frameCount + 2;
                         break;
                     case "key":
                         Input.SetKey((KeyCode)System.Enum.Parse(typeof(KeyCode), parts[1]), parts[2] != "0");
@@ -525,14 +529,14 @@ namespace UnityEngine
             if (g != null && !g.SendMessage(method, argument)) Print($"{name} has no method {method}");
         }
 
-        static void SendAction(string action, object value)
+        static void SendAction(string action, object value, bool typed = true)
         {
             bool received = false;
             foreach (PlayerInput input in AllComponents<PlayerInput>())
             {
                 received |= input.gameObject.SendMessage("On" + action, new InputValue(value));
             }
-            if (!received) Print($"No receiver for the action {action}");
+            if (!received && typed) Print($"No receiver for the action {action}");
         }
     }
 }
