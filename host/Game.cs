@@ -110,7 +110,7 @@ public static class Game
         foreach (string name in BeltNames.Skip(1)) data.constructableData.Add(Constructable(belts[name], 0, 1));
 
         GameObject cellIndicator = Make("CellIndicator");
-        Box("IndicatorQuad", cellIndicator.transform, new Vector3(CellSize / 2, 0.05f, CellSize / 2), new Vector3(CellSize, 0.1f, CellSize));
+        cellIndicator.AddComponent<Renderer>();
         GameObject selection = Make("SelectionIndicator");
         selection.AddComponent<SelectionCell>();
         GameObject sides = Make("Sides", selection.transform);

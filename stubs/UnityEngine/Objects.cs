@@ -105,14 +105,14 @@ namespace UnityEngine
             return component != null;
         }
 
-        // Searches this object, then its children depth first, active or not.
+        // Searches this object, then its active children depth first.
         public T GetComponentInChildren<T>() => GetComponentsInChildren<T>().FirstOrDefault();
 
         public T[] GetComponentsInChildren<T>() =>
-            components.OfType<T>().Concat(transform.children.SelectMany(c => c.gameObject.GetComponentsInChildren<T>())).ToArray();
+            components.OfType<T>().Concat(transform.children.Where(c => c.gameObject.activeInHierarchy).SelectMany(c => c.gameObject.GetComponentsInChildren<T>())).ToArray();
 
         // Calls the named method on every script of this object; returns whether any script had it.
-        public bool SendMessage(string methodName, object value = null)
+        internal bool SendMessage(string methodName, object value = null)
         {
             bool received = false;
             foreach (MonoBehaviour script in components.OfType<MonoBehaviour>().ToList())
