@@ -77,7 +77,9 @@ public static class Game
 
     static void BuildMainMenu()
     {
-        new GameObject("MainMenu").AddComponent<MainMenu>();
+        GameObject menu = new GameObject("MainMenu");
+        menu.AddComponent<MainMenu>();
+        menu.AddComponent<PlayButton>();
         new GameObject("MainMenuSceneController").AddComponent<MainMenuSceneController>();
     }
 
@@ -264,4 +266,12 @@ public static class Game
         }
         throw new System.MissingFieldException(target.GetType().Name, field);
     }
+}
+
+/// <summary>
+/// The Play button's second listener: besides MainMenu.OnPlayBtnClick, pressing Play closes the menu state.
+/// </summary>
+public class PlayButton : MonoBehaviour
+{
+    public void OnPlayBtnClick() => UIManager.Instance.OnReturnFromUI();
 }

@@ -14,6 +14,7 @@ public class MenuTests
         Play.Factory();
 
         Assert.Equal("3-Factory", SceneManager.GetActiveScene().name);
+        Assert.Equal(UIManager.UIState.none, Play.Get<UIManager.UIState>(UIManager.Instance, "currentUIState"));
         Assert.NotNull(GameManager.Instance.BuildSystemBase);
         Assert.NotNull(GameManager.Instance.ItemBuffer);
         Assert.NotNull(GameManager.Instance.PlayerMovement);
