@@ -72,7 +72,7 @@ public static class Utils
     }
 
     /// <summary>
-    /// Builds one root object holding a label per cell, named by the cell's numbers and raised
+    /// Builds one root object holding a label per cell, named and showing the cell's numbers, raised
     /// labelHeight over the cell's middle. The caller keeps the root and only shows or hides it.
     /// </summary>
     public static GameObject DrawGridNumbers(int minX, int maxX, int minZ, int maxZ, float worldCellSize, int labelHeight)
@@ -85,6 +85,7 @@ public static class Utils
                 GameObject label = new GameObject(string.Format("{0}, {1}", x, z));
                 label.transform.parent = root.transform;
                 label.transform.position = new Vector3((x + 0.5f) * worldCellSize, labelHeight, (z + 0.5f) * worldCellSize);
+                label.AddComponent<TextMesh>().text = label.name;
             }
         }
         return root;

@@ -43,6 +43,9 @@ public class ViewTests
         Engine.Run("ShowGrid");
         GameObject numbers = Play.Get<GameObject>(GameManager.Instance.PlayerMovement, "numbersGrid");
         Assert.Equal(400, numbers.transform.childCount);
+        Transform label = numbers.transform.Find("3, 7");
+        Assert.Equal("3, 7", label.GetComponent<TextMesh>().text);
+        Assert.Equal(new Vector3(28, 3, 60), label.position);
         Assert.True(numbers.activeSelf);
         Engine.Run("ShowGrid");
         Assert.False(numbers.activeSelf);

@@ -1,5 +1,5 @@
-// Stands in for the Unity engine: renderers as unit cubes, materials as bags of properties, the camera,
-// the grid and ray casts against renderer boxes.
+// Stands in for the Unity engine: renderers as unit cubes, materials as bags of properties, 3D text, the
+// camera, the grid and ray casts against renderer boxes.
 using System.Collections.Generic;
 
 namespace UnityEngine
@@ -55,6 +55,12 @@ namespace UnityEngine
                 return new Bounds((low + high) * 0.5f, high - low);
             }
         }
+    }
+
+    // Plain 3D text; it shows nothing here.
+    public class TextMesh : Component
+    {
+        public string text { get; set; }
     }
 
     public sealed class Camera : Behaviour
