@@ -44,7 +44,7 @@ namespace UnityEngine
 
         internal static readonly System.Diagnostics.Stopwatch clock = System.Diagnostics.Stopwatch.StartNew();
 
-        public static int frameCount { get; private set; }
+        static int frameCount;
         public static bool quitRequested { get; internal set; }
         public static TextWriter Output { get; set; } = System.Console.Out;
         public static List<System.Exception> Errors { get; } = new List<System.Exception>();

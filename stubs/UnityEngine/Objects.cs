@@ -19,7 +19,6 @@ namespace UnityEngine
         public int GetInstanceID() => instanceId;
         public override int GetHashCode() => instanceId;
         public override bool Equals(object other) => other is Object o && this == o;
-        public override string ToString() => $"{name} ({GetType().FullName})";
 
         // A destroyed object compares equal to null.
         public static bool operator ==(Object x, Object y)
@@ -60,8 +59,6 @@ namespace UnityEngine
     {
         internal readonly List<Component> components = new List<Component>();
         internal Engine.SceneData scene;
-
-        public GameObject() : this("New Game Object") { }
 
         public GameObject(string name)
         {
@@ -137,8 +134,7 @@ namespace UnityEngine
 
     public class Behaviour : Component
     {
-        public bool enabled { get; set; } = true;
-        public bool isActiveAndEnabled => enabled && owner.activeInHierarchy;
+        public bool isActiveAndEnabled => owner.activeInHierarchy;
     }
 
     public class MonoBehaviour : Behaviour
@@ -173,19 +169,19 @@ namespace UnityEngine
             set => localRotation = parentTransform == null ? value : Quaternion.Inverse(parentTransform.rotation) * value;
         }
 
-        public Vector3 lossyScale => parentTransform == null ? localScale : Vector3.Scale(parentTransform.lossyScale, localScale);
+        internal Vector3 lossyScale => parentTransform == null ? localScale : Vector3.Scale(parentTransform.lossyScale, localScale);
         public Vector3 eulerAngles => rotation.eulerAngles;
         public Vector3 localEulerAngles { get => localRotation.eulerAngles; set => localRotation = Quaternion.Euler(value); }
         public Vector3 forward => rotation * Vector3.forward;
         public Vector3 right => rotation * Vector3.right;
 
-        public Vector3 TransformPoint(Vector3 point)
+        internal Vector3 TransformPoint(Vector3 point)
         {
             Vector3 inParent = localPosition + localRotation * Vector3.Scale(localScale, point);
             return parentTransform == null ? inParent : parentTransform.TransformPoint(inParent);
         }
 
-        public Vector3 InverseTransformPoint(Vector3 point)
+        internal Vector3 InverseTransformPoint(Vector3 point)
         {
             if (parentTransform != null) point = parentTransform.InverseTransformPoint(point);
             Vector3 local = Quaternion.Inverse(localRotation) * (point - localPosition);
@@ -224,8 +220,7 @@ namespace UnityEngine
     [System.AttributeUsage(System.AttributeTargets.Field, AllowMultiple = true)]
     public class HeaderAttribute : System.Attribute
     {
-        public HeaderAttribute(string header) { this.header = header; }
-        public readonly string header;
+        public HeaderAttribute(string header) { }
     }
 
     public sealed class CreateAssetMenuAttribute : System.Attribute
@@ -242,8 +237,7 @@ namespace UnityEngine
 
     public sealed class RequireComponent : System.Attribute
     {
-        public RequireComponent(System.Type requiredComponent) { m_Type0 = requiredComponent; }
-        public System.Type m_Type0;
+        public RequireComponent(System.Type requiredComponent) { }
     }
 
     public sealed class RuntimeInitializeOnLoadMethodAttribute : System.Attribute { }

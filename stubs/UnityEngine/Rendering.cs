@@ -65,7 +65,7 @@ namespace UnityEngine
 
     public sealed class Camera : Behaviour
     {
-        public const float FieldOfView = 60f, ScreenWidth = 1920f, ScreenHeight = 1080f;
+        const float FieldOfView = 60f, ScreenWidth = 1920f, ScreenHeight = 1080f;
 
         public float depth { get; set; }
         public float nearClipPlane => 0.3f;

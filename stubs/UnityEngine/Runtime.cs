@@ -58,7 +58,6 @@ namespace UnityEngine
 
     public enum KeyCode
     {
-        None = 0,
         LeftShift = 304,
     }
 
@@ -84,8 +83,6 @@ namespace UnityEngine
 
     public enum CursorLockMode
     {
-        None = 0,
-        Locked = 1,
         Confined = 2,
     }
 
@@ -126,7 +123,7 @@ namespace UnityEngine
 
         public bool allowSceneActivation { get; set; } = true;
         public float progress { get; internal set; }
-        public bool isDone { get; private set; }
+        internal bool isDone { get; private set; }
 
         internal void Finish()
         {
