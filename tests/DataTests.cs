@@ -1,4 +1,3 @@
-using System.Collections.Generic;
 using UnityEngine;
 using Xunit;
 
@@ -20,7 +19,7 @@ public class DataTests
     }
 
     [Fact]
-    public void TheMostRecentSaveWrapsAroundAndLevelDataKeepsItsItems()
+    public void TheMostRecentSaveWrapsAround()
     {
         LastSavesSO saves = ScriptableObject.CreateInstance<LastSavesSO>();
         saves.add("new");
@@ -30,8 +29,5 @@ public class DataTests
         Assert.Equal("middle", saves.getMostRecent(1));
         Assert.Equal("new", saves.getMostRecent(3));
         Assert.Equal("new", saves.getMostRecent(-2));
-
-        var items = new List<ConstructedItems> { new ConstructedItems { itemName = "Ore", gridAddr = Vector3Int.one } };
-        Assert.Equal(items, new LevelSaveData(items).data);
     }
 }

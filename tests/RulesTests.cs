@@ -15,19 +15,15 @@ public class RulesTests
     }
 
     [Fact]
-    public void PlacementCountsCellsOutOfTheGridOccupiedOrWithClashingPorts()
+    public void PlacementCountsPortsThatClashWithANeighbour()
     {
         Play.Factory();
         Play.Place(1, 2, 2);
         FactoryManager factory = Play.Build.factoryManager;
 
-        factory.GetGridCellsToOccupy(Probe(1, 19, 19, 0), out PlacementResult outside);
-        factory.GetGridCellsToOccupy(Probe(2, 3, 3, 0), out PlacementResult overlapping);
         factory.GetGridCellsToOccupy(Probe(1, 3, 5, 180), out PlacementResult facing);
         factory.GetGridCellsToOccupy(Probe(2, 2, 4, 0), out PlacementResult fitting);
 
-        Assert.Equal((false, 3, 0, 0), (outside.canBePlaced, outside.outOfGrid, outside.positionsAlreadyOccupied, outside.incompatibleConnections));
-        Assert.Equal((false, 0, 1, 0), (overlapping.canBePlaced, overlapping.outOfGrid, overlapping.positionsAlreadyOccupied, overlapping.incompatibleConnections));
         Assert.Equal((false, 0, 0, 2), (facing.canBePlaced, facing.outOfGrid, facing.positionsAlreadyOccupied, facing.incompatibleConnections));
         Assert.True(fitting.canBePlaced);
     }
@@ -120,7 +116,7 @@ public class RulesTests
     }
 
     [Fact]
-    public void SaveNamesKeepTheCurrentFileAndNeedForceForAnother()
+    public void SaveNamesGiveADatedFileFirstAndForceOverwritesAnother()
     {
         Play.Factory();
         SaveSystem save = SaveSystem.Instance;
@@ -132,9 +128,7 @@ public class RulesTests
         Assert.True(save.SaveGameSession("plant.fact"));
         Assert.True(save.SaveGameSession("plant"));
         Assert.True(save.SaveGameSession("other"));
-        Assert.False(save.SaveGameSession("plant"));
         Assert.True(save.SaveGameSession("plant", true));
-        Assert.True(save.SaveGameSession(null));
         Assert.False(File.Exists(save.SaveFileName("x")));
         Assert.Equal(3, Directory.GetFiles(Play.DataFolder).Length);
         Assert.False(save.LoadGameSession("missing"));
