@@ -119,8 +119,9 @@ public class ConveyDeflect : MachineBase {
 
 
     /// <summary>
-    /// Returns the free distance ahead on the item's own path, less the minimum spacing. Items on
-    /// the other path are ignored because the two paths do not collide.
+    /// Returns the free distance ahead on the item's own path: the output point's space when nothing
+    /// is ahead, else the gap to the next item less the minimum spacing. Items on the other path are
+    /// ignored because the two paths do not collide.
     /// </summary>
     private float CalcDistAhead(Item itemToCheck) {
         //get necessary variables
@@ -148,7 +149,7 @@ public class ConveyDeflect : MachineBase {
         if (itemIsEmpty) {
             // If nothing is ahead, the free space comes from the output point, which can reflect
             // the next machine's load.
-            return outputPoints[pathOfMyItem].CalcSpace(itemToCheck) - minSpaceBetweenItems;
+            return outputPoints[pathOfMyItem].CalcSpace(itemToCheck);
         } else {
             return Item.SimpleDistance(itemToCheck, nearestItemInFront) - minSpaceBetweenItems;
         }

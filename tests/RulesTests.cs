@@ -102,7 +102,7 @@ public class RulesTests
     }
 
     [Fact]
-    public void ACrossKeepsTwoFlowsApart()
+    public void ACrossAndADeflectKeepTwoFlowsApart()
     {
         Play.Factory();
         Play.Place(1, 2, 2);
@@ -112,6 +112,14 @@ public class RulesTests
         Play.Belt(4, 9, 0, 9);
         Assert.Equal("CrossOOII", Play.At(2, 9).uniqueName);
         Assert.Equal(new[] { "1,9:Item-Plate", "2,10:Item-Ore" }, Seen(8, (2, 10), (1, 9)).OrderBy(n => n));
+
+        Play.Factory();
+        Play.Place(1, 4, 2);
+        Play.Belt(5, 4, 7, 6);
+        Engine.Run("SelectSlot1", "RotateObj", "RotateObj", Play.Cell(5, 9), "MouseActionButton 1", "MouseActionButton 0", "ModifierOverlap 1");
+        Play.Belt(5, 7, 3, 6);
+        Assert.Equal("DeflectOIOI", Play.At(5, 6).uniqueName);
+        Assert.Equal(new[] { "3,6:Item-Ore", "7,6:Item-Plate" }, Seen(8, (3, 6), (7, 6)).OrderBy(n => n));
         Assert.Empty(Engine.Errors);
     }
 
