@@ -236,7 +236,10 @@ public static class Game
     {
         GameObject arrow = Make("DirectionalArrow", prefabs);
         DirectionalArrow script = arrow.AddComponent<DirectionalArrow>();
-        Set(script, "rod", Box("Rod", arrow.transform, Vector3.zero, new Vector3(0.3f, 0.3f, 3)).gameObject);
+        // The rod's length is its y, which DirectionalArrow scales; turned to lie along z.
+        Renderer rod = Box("Rod", arrow.transform, Vector3.zero, new Vector3(0.3f, 3, 0.3f));
+        rod.transform.localRotation = Quaternion.Euler(90, 0, 0);
+        Set(script, "rod", rod.gameObject);
         Set(script, "sides", Box("Sides", arrow.transform, Vector3.zero, new Vector3(1.5f, 0.3f, 0.3f)).gameObject);
         return script;
     }

@@ -56,12 +56,12 @@ public class ConveyDeflect : MachineBase {
             float distAhead = CalcDistAhead(currentItem);
 
             // The move is capped so an item never closes the gap below minSpaceBetweenItems. If
-            // the gap is already short, distAhead can be negative.
+            // the gap is already short, distAhead can be negative, and the item does not move.
             float deltaMoveUsed = Mathf.Min(deltaMove, distAhead);
 
             // The distance moved in world units is turned into a path fraction using the shorter
             // of the two path lengths, so both paths advance at the same fractional rate.
-            MoveItem(i, deltaMoveUsed / pathLenght);
+            if (deltaMoveUsed > 0) { MoveItem(i, deltaMoveUsed / pathLenght); }
         }
     }
                     

@@ -181,7 +181,7 @@ public class ConveySplitter : MachineBase
     }
 
     /// <summary>
-    /// Refuses while the entry path's pre-mid is taken, while any path has an item in mid, or while
+    /// Refuses while any path's pre-mid (the shared entry) is taken, while any path has an item in mid, or while
     /// every post-mid is taken, so that an incoming item always has a path to advance into.
     /// </summary>
     public override bool CanTakeItem(int inputRefIndex)
@@ -189,8 +189,8 @@ public class ConveySplitter : MachineBase
         if (!canTakeItem)
             return false;
 
-        // The input reference index is used as a path index here.
-        if (itemInPreMid[inputRefIndex])
+        // Every path starts at the one input, so a pre-mid item on any path holds the entry.
+        if (System.Array.IndexOf(itemInPreMid, true) >= 0)
             return false;
 
         bool allPostMidOccupied = true;

@@ -82,9 +82,9 @@ public class DirectionalArrow : MonoBehaviour
 
     private void Refresh()
     {
-        // Bounds are read before the scale is reset, so they reflect the current animation scale.
-        Bounds rodBounds = rod.GetComponent<Renderer>().bounds;
         rod.transform.localScale = rodOriginalScale;
+        // Bounds are read after the scale is reset, so a rod shrunk by Update is measured whole.
+        Bounds rodBounds = rod.GetComponent<Renderer>().bounds;
         // The larger of the z and x sizes is used, so the length is the same whichever way the rod
         // lies.
         rodLenght = Mathf.Max(rodBounds.size.z, rodBounds.size.x);

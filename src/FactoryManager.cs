@@ -379,7 +379,7 @@ public class FactoryManager {
     /// </summary>
     public void PlaceItemInGrid(MachineBase _newMachine, out PlacementResult plResult, bool _ignoreBelts = true, bool _forcePlacement = false) {
 
-        List<CellProperties> allCellsToOccupy = GetGridCellsToOccupy(_newMachine, out plResult);
+        List<CellProperties> allCellsToOccupy = GetGridCellsToOccupy(_newMachine, out plResult, _ignoreBelts);
 
         if (plResult.canBePlaced || _forcePlacement) {
             plResult.canBePlaced = true;
@@ -478,9 +478,10 @@ public class FactoryManager {
 
     /// <summary>
     /// Every problem found is counted in placementResult, so the caller can report how many cells
-    /// fell outside the grid, were occupied, or had clashing connections.
+    /// fell outside the grid, were occupied, or had clashing connections. With _ignoreBelts a belt
+    /// cell counts as free, and PlaceItemInGrid destroys the belt.
     /// </summary>
-    public List<CellProperties> GetGridCellsToOccupy(MachineBase objectToPlace, out PlacementResult placementResult) {
+    public List<CellProperties> GetGridCellsToOccupy(MachineBase objectToPlace, out PlacementResult placementResult, bool _ignoreBelts = false) {
 
         placementResult = new PlacementResult();
         placementResult.canBePlaced = true;
@@ -517,13 +518,14 @@ public class FactoryManager {
             if (gridOccupancy.TryGetValue(gridPos, out CellProperties originalCell)) {
                 cell = originalCell;
 
-                if (cell.machineInCell != null) {
+                if (cell.machineInCell != null && !(_ignoreBelts && cell.isBelt)) {
                     cell.toOccupy = false;
 
                     placementResult.canBePlaced = false;
                     placementResult.positionsAlreadyOccupied++;
 
                 } else {
+                    cell.isFree = true;
                     cell.toOccupy = true;
                 }
             } else {

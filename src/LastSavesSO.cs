@@ -24,8 +24,9 @@ public class LastSavesSO : ScriptableObject
         int count = savesData.Count;
         
         if (past < 0) past = 0;
-        // past wraps around: with 3 saves, past = 3 gives the newest again. An empty list makes
-        // count zero and the modulo throws.
+        // past wraps around: with 3 saves, past = 3 gives the newest again. With no save recorded
+        // there is none to give.
+        if (count == 0) return null;
         past %= count;
         
         return savesData[count - past - 1].SaveFileName;

@@ -297,7 +297,7 @@ public class PathFinder
         //START PATHFINDER
         //find first & new
         //The first cell is taken towards the target in x when starting horizontally, otherwise towards it in z,
-        //falling back to the opposite z direction and lastly to the opposite x direction
+        //falling back to the opposite z direction and lastly to the opposite x direction, then the other x side
         Vector3Int firstCell = _startPos;
         // If none of the candidate first cells is valid, the method returns before any search is
         // done.
@@ -315,16 +315,23 @@ public class PathFinder
             firstCell.z += (distZ < 0 ? -1 : 1);
             isValidcell = pfqIsValidCell(firstCell);
         }
-        if (!isValidcell && distZ != 0)
+        if (!isValidcell)
         {
             firstCell = _startPos;
             firstCell.z += (distZ < 0 ? 1 : -1);
             isValidcell = pfqIsValidCell(firstCell);
         }
-        if (!isValidcell && distX != 0)
+        if (!isValidcell)
         {
             firstCell = _startPos;
             firstCell.x += (distX < 0 ? 1 : -1);
+            isValidcell = pfqIsValidCell(firstCell);
+        }
+        if (!isValidcell)
+        {
+            firstCell = _startPos;
+            // The other x side: +x when distX is 0, and the side toward the target after a vertical start.
+            firstCell.x += (distX < 0 ? -1 : 1);
             isValidcell = pfqIsValidCell(firstCell);
         }
 
@@ -347,8 +354,8 @@ public class PathFinder
         {
             cheksPerformed++;
 
-            // The list is not sorted by hCost, so cells are expanded in the order they were added
-            // (first in, first out).
+            // The cell with the lowest hCost is expanded first; among equal costs, the one added first.
+            pfqCellsToCheck = pfqCellsToCheck.OrderBy(c => c.hCost).ToList();
             pfqCell cellPrev = pfqCellsToCheck[0];
 
             pfqCellsToCheck.RemoveAt(0);

@@ -59,6 +59,7 @@ public class SelectionCell : MonoBehaviour
         if (isSetIndicators)
         {
             SetDirections();
+            SetArrows();
         }
     }
 
@@ -69,6 +70,7 @@ public class SelectionCell : MonoBehaviour
 
         if (isStarted)
         {
+            SetDirections();
             SetArrows();
         }
     }

@@ -21,6 +21,13 @@ public class BuildTests
         Play.Place(1, 19, 19);
         Assert.Null(Play.At(7, 6));
         Assert.Null(Play.At(19, 19));
+
+        Play.Belt(10, 2, 10, 6);
+        Engine.Run("ModifierOverlap 1");
+        Play.Place(2, 10, 3);
+        Engine.Run("ModifierOverlap 0");
+        Assert.Equal("Destroyer", Play.At(10, 3).uniqueName);
+        Assert.Equal("SimpleNONI", Play.At(10, 4).uniqueName);
         Engine.Run("Exit");
         Assert.Null(Object.FindAnyObjectByType<MachineResourceExtractor>());
         Assert.Empty(Engine.Errors);

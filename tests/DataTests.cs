@@ -22,6 +22,7 @@ public class DataTests
     public void TheMostRecentSaveWrapsAround()
     {
         LastSavesSO saves = ScriptableObject.CreateInstance<LastSavesSO>();
+        Assert.Null(saves.getMostRecent());
         saves.add("new");
         saves.savesData.Add(new LevelSave { SaveFileName = "old", UnixTimeSaved = 100 });
         saves.savesData.Add(new LevelSave { SaveFileName = "middle", UnixTimeSaved = 200 });

@@ -42,6 +42,20 @@ public class RulesTests
         Assert.All(path.Zip(path.Skip(1)), step => Assert.Equal(1, Mathf.Abs(step.First.x - step.Second.x) + Mathf.Abs(step.First.z - step.Second.z)));
         Assert.DoesNotContain(path, cell => !Play.Build.factoryManager.IsGridPosFree(cell));
 
+        // Boxed in on both z sides, or on the target's x side and +z, the first step takes a free side.
+        Play.Place(2, 2, 5);
+        Play.Place(2, 6, 4);
+        Play.Place(2, 4, 6);
+        finder.findPathQuickSearch(new Vector3Int(2, 0, 4), new Vector3Int(2, 0, 9), 1, 4, false, 0, 1000);
+        Assert.Equal(new Vector3Int(1, 0, 4), finder.finalPath[^2]);
+        finder.findPathQuickSearch(new Vector3Int(5, 0, 5), new Vector3Int(10, 0, 5), 1, 4, false, 0, 1000);
+        Assert.Equal(new Vector3Int(5, 0, 4), finder.finalPath[^2]);
+
+        // Of two routes of 12 cells, the one with fewer turns.
+        finder.findPathQuickSearch(new Vector3Int(0, 0, 2), new Vector3Int(8, 0, 3), 1, 4, false, 0, 1000);
+        path = finder.finalPath;
+        Assert.Equal((12, 3), (path.Count, path.Skip(2).Where((cell, i) => cell + path[i] != path[i + 1] + path[i + 1]).Count()));
+
         var error = Assert.Throws<System.Exception>(() => finder.findPathQuickSearch(new Vector3Int(0, 0, 0), new Vector3Int(15, 0, 15), 1, 4, false, 0, 5));
         Assert.StartsWith("List too big. Max size: 5", error.Message);
     }
@@ -67,6 +81,20 @@ public class RulesTests
         Assert.Equal("SimpleNONI3", Find(O, N, I));
         var error = Assert.Throws<TargetInvocationException>(() => Find(I, I, I, I));
         Assert.StartsWith("Belt not found", error.InnerException.Message);
+    }
+
+    // Steps the factory and checks each frame that no item on the machine went back on its path
+    // and, when entryEnd is given, that no two items are before it.
+    static void Moving(MachineBase machine, int seconds, float entryEnd = 0)
+    {
+        var last = new Dictionary<Item, float>();
+        for (int frame = 0; frame < seconds / Engine.FrameTime; frame++)
+        {
+            Engine.Step();
+            Assert.All(machine.ItemsIn, item => Assert.True(!last.TryGetValue(item, out float before) || item.itemPathPosition >= before));
+            Assert.True(machine.ItemsIn.Count(item => item.itemPathPosition < entryEnd) < 2);
+            last = machine.ItemsIn.ToDictionary(item => item, item => item.itemPathPosition);
+        }
     }
 
     // The item names seen on the given cells while the factory runs.
@@ -98,6 +126,7 @@ public class RulesTests
         Play.Belt(3, 6, 6, 6);
         Assert.Equal("Splitter2bOINO", Play.At(2, 6).uniqueName);
         Assert.Equal(new[] { "2,7:Item-Ore", "3,6:Item-Ore" }, Seen(6, (2, 7), (3, 6)).OrderBy(n => n));
+        Moving(Play.At(2, 6), 20, Play.Get<float>(Play.At(2, 6), "preMidPoint"));
         Assert.Empty(Engine.Errors);
     }
 
@@ -120,6 +149,7 @@ public class RulesTests
         Play.Belt(5, 7, 3, 6);
         Assert.Equal("DeflectOIOI", Play.At(5, 6).uniqueName);
         Assert.Equal(new[] { "3,6:Item-Ore", "7,6:Item-Plate" }, Seen(8, (3, 6), (7, 6)).OrderBy(n => n));
+        Moving(Play.At(5, 6), 20);
         Assert.Empty(Engine.Errors);
     }
 
