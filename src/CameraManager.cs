@@ -117,7 +117,7 @@ public class CameraManager : MonoBehaviour
         }
         if (zoomingDirection != 0)
         {
-            cameraDistance += zoomingDirection * GameManager.Instance.playerZoomSpeed;
+            cameraDistance = Mathf.Clamp(cameraDistance + zoomingDirection * GameManager.Instance.playerZoomSpeed, minCameraDistance, maxCameraDistance);
             Vector3 tempVector = zoomAmount * cameraDistance;
             // A zoom is accepted only if the camera height stays strictly inside the vertical
             // bounds. Otherwise the distance is rolled back to the current offset.

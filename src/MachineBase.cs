@@ -226,7 +226,7 @@ public abstract class MachineBase : MonoBehaviour
             }
 
 
-            // Runs forever; every StartOperating call starts another copy of this loop.
+            // Runs forever; StartOperating starts it only once.
             yield return new WaitForSeconds(1);
         }
     }
@@ -380,7 +380,7 @@ public abstract class MachineBase : MonoBehaviour
         
         isEmpty = true;
         
-        
+        RemoveDirectionalArrows();
         ClearAllPorts();
         Destroy(gameObject);
     }
@@ -522,7 +522,7 @@ public abstract class MachineBase : MonoBehaviour
             constructEffect.StartConstructEffect();
         }
 
-        StartCoroutine(CalculateSpeedTimed());
+        if (speedTimer == null) { speedTimer = StartCoroutine(CalculateSpeedTimed()); }
     }
 
     // stop
@@ -892,6 +892,7 @@ public abstract class MachineBase : MonoBehaviour
 
     protected List<(float unixTime, int totalItems)> outputTimes = new List<(float unixTime, int totalItems)>();
     protected List<(float unixTime, int totalItems)> inputTimes = new List<(float unixTime, int totalItems)>();
+    private Coroutine speedTimer;
 
     // specific stuff for a single type of machine
     protected abstract void SetPathToFollow();

@@ -135,6 +135,7 @@ public class MachineResourceExtractor : MachineBase
     {
         // Returns any item that is still held so it does not leak from the pool.
         if (spawnedItem != null) { itemBuffer.retItem(spawnedItem); spawnedItem = null; }
+        RemoveDirectionalArrows();
         ClearAllPorts();
         Destroy(gameObject);
     }

@@ -137,6 +137,8 @@ public class PlayerMovement : MonoBehaviour
         else
         {
             SetMouseOnGridLayer(false);
+            // Forgets the cell, so coming back onto the same cell is reported again.
+            mouseGridPosition = new Vector3Int(int.MinValue, int.MinValue, int.MinValue);
             uiManager.OnUpdateInfoPosition("-");
         }
     }

@@ -78,7 +78,7 @@ public class SceneLoader : MonoBehaviour
         float startTime = Time.time;
 
         // Descargar escenas existentes (excepto UI y Managers)
-        for (int i = 0; i < SceneManager.sceneCount; i++)
+        for (int i = SceneManager.sceneCount - 1; i >= 0; i--)
         {
             Scene scene = SceneManager.GetSceneAt(i);
             if (scene.name != persistentUIScene && scene.name != "0-Managers")
