@@ -68,18 +68,18 @@ public class ConstructEffect : MonoBehaviour
             originalMaterials.Add(meshObj, ogMaterial);
             Material newMaterial = new Material(copyMaterial);
 
-            Color _OriginalColor;
+            Color originalColor;
             // A material without "_Color" falls back to ConstructionColor as its base tint.
             if (ogMaterial.HasColor("_Color"))
             {
-                _OriginalColor = ogMaterial.color;
+                originalColor = ogMaterial.color;
             }
             else
             {
-                _OriginalColor = ConstructionColor;
+                originalColor = ConstructionColor;
             }
 
-            newMaterial.SetColor("_OriginalColor", _OriginalColor);
+            newMaterial.SetColor("_OriginalColor", originalColor);
             renderer.material = newMaterial;
             newMaterials.Add(newMaterial);
         }

@@ -27,23 +27,23 @@ public class ConstructableMachineData
     /// </summary>
     public static string CompareMachinesData(ConstructableMachineData a, ConstructableMachineData b)
     {
-        string n = "";
+        string returnString = "";
 
         if (a.MachineName != b.MachineName)
-            n += "MachineNames changed: " + a.MachineName + " vs " + b.MachineName + ";";
+            returnString += "MachineNames changed: " + a.MachineName + " vs " + b.MachineName + ";";
         if (a.hotKey != b.hotKey)
-            n += $"ID changed: {a.hotKey} vs {b.hotKey};";
+            returnString += $"ID changed: {a.hotKey} vs {b.hotKey};";
         if (a.Size != b.Size)
-            n += $"Size changed: {a.Size} vs {b.Size};";
+            returnString += $"Size changed: {a.Size} vs {b.Size};";
         if (a.UniqueID != b.UniqueID)
-            n += $"UniquePrefabID changed: {a.UniqueID} vs {b.UniqueID};";
+            returnString += $"UniquePrefabID changed: {a.UniqueID} vs {b.UniqueID};";
         if (a.PrefabName != b.PrefabName)
-            n += "PrefabName changed: " + a.PrefabName + " vs " + b.PrefabName + ";";
+            returnString += "PrefabName changed: " + a.PrefabName + " vs " + b.PrefabName + ";";
 
-        if (n != "")
-            n = a.MachineName + " vs " + b.MachineName + " ===> " + n;
+        if (returnString != "")
+            returnString = a.MachineName + " vs " + b.MachineName + " ===> " + returnString;
 
-        return n;
+        return returnString;
     }
 
     private static string Expand<T>(T[] arraytoexpand)

@@ -19,11 +19,11 @@ public struct ConstructableMachines
     /// <summary>
     /// Name, hotkey, prefab and ID come from the data asset; the placement comes from the caller.
     /// </summary>
-    public ConstructableMachines(Vector3Int _gridAddr, Vector3 _placementPosit, Vector3 _placemOffset, Quaternion _placementRot, ConstructableMachineData _constructableData)
+    public ConstructableMachines(Vector3Int _gridAddr, Vector3 _placementPosition, Vector3 _placementOffset, Quaternion _placementRot, ConstructableMachineData _constructableData)
     {
         gridAddress = _gridAddr;
-        placementPosition = _placementPosit;
-        placementOffSet = _placemOffset;
+        placementPosition = _placementPosition;
+        placementOffSet = _placementOffset;
         placementRotation = _placementRot;
 
         MachinePrefab = _constructableData.ItemPrefab;

@@ -270,8 +270,8 @@ public class FactoryManager {
             // Records are matched by their grid address, so a record is only removed when its
             // anchor cell is one of this machine's cells.
             constructedMachines.RemoveAll(ci => allGridPositions.Contains(ci.gridAddress));
-            foreach (Vector3Int btu in allGridPositions) {
-                gridOccupancy.Remove(btu);
+            foreach (Vector3Int gridPos in allGridPositions) {
+                gridOccupancy.Remove(gridPos);
             }
         }
     }

@@ -46,10 +46,10 @@ public class ItemData
         if (a.Size != b.Size)
             returnString += string.Format("Size changed: {0} vs {1};", a.Size, b.Size);
 
-        returnString += CpConTp(a.top, b.top);
-        returnString += CpConTp(a.right, b.right);
-        returnString += CpConTp(a.bottom, b.bottom);
-        returnString += CpConTp(a.left, b.left);
+        returnString += CompareConnectionTypes(a.top, b.top);
+        returnString += CompareConnectionTypes(a.right, b.right);
+        returnString += CompareConnectionTypes(a.bottom, b.bottom);
+        returnString += CompareConnectionTypes(a.left, b.left);
 
         if (a.UniquePrefabID != b.UniquePrefabID)
             returnString += string.Format("UniquePrefabID changed: {0} vs {1};", a.UniquePrefabID, b.UniquePrefabID);
@@ -71,7 +71,7 @@ public class ItemData
     /// Stops at the first differing entry, but reports both whole arrays. Null arrays are not
     /// handled.
     /// </summary>
-    private static string CpConTp(ConnectionType[] a, ConnectionType[] b)
+    private static string CompareConnectionTypes(ConnectionType[] a, ConnectionType[] b)
     {
         if (a.Length != b.Length)
             return ("different sizes: " + Expand(a) + " vs " + Expand(b) + ";");

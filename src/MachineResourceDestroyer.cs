@@ -103,8 +103,8 @@ public class MachineResourceDestroyer : MachineBase
     {
         // Position 0..1 maps to an angle of 0..PI, so the sine rises and falls again. The piston
         // goes up and comes back down to pistonMinY within one stroke.
-        float a = Mathf.Lerp(0, Mathf.PI, pistonPosition);
-        float y = pistonMinY + (pistonMaxY - pistonMinY) * Mathf.Sin(a);
+        float angle = Mathf.Lerp(0, Mathf.PI, pistonPosition);
+        float y = pistonMinY + (pistonMaxY - pistonMinY) * Mathf.Sin(angle);
         movingPiston.transform.position = new Vector3(movingPiston.transform.position.x, y , movingPiston.transform.position.z);
     }
 

@@ -71,20 +71,20 @@ public class MachineResourceExtractor : MachineBase
 
             for (int i = 0; i < outputPoints.Count; i++)
             {
-                int cicle = (i + iterStart) % outputPoints.Count;
-                timeUntilNextOutput[cicle] -= timeModifier;
+                int outputIndex = (i + iterStart) % outputPoints.Count;
+                timeUntilNextOutput[outputIndex] -= timeModifier;
 
                 //Send next item only when a equal or more than 1/outputs per min have passed
-                if (timeUntilNextOutput[cicle] < 0)
+                if (timeUntilNextOutput[outputIndex] < 0)
                 {
                     //if it was sent, then raise lastOutputSent
-                    if (SendToConv(cicle)) 
+                    if (SendToConv(outputIndex)) 
                     {
-                        lastOutputToSend = cicle;
+                        lastOutputToSend = outputIndex;
                     }
                     // The cooldown is reset even when the send fails, so a blocked output is only
                     // retried after another 60/maxItemsPerOutputPerMinute seconds.
-                    timeUntilNextOutput[cicle] = 60f / maxItemsPerOutputPerMinute;
+                    timeUntilNextOutput[outputIndex] = 60f / maxItemsPerOutputPerMinute;
                 }
             }
         }

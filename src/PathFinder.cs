@@ -359,16 +359,16 @@ public class PathFinder
             pfqCell cellPrev = pfqCellsToCheck[0];
 
             pfqCellsToCheck.RemoveAt(0);
-            pfqCell[] cell = PFQCheckNewCell(cellPrev.pos, cellPrev.to, _endPos, cellPrev.fCost, cellPrev.gCost,
+            pfqCell[] nextCells = PFQCheckNewCell(cellPrev.pos, cellPrev.to, _endPos, cellPrev.fCost, cellPrev.gCost,
                 _moveCost, turnPenalty);
-            if (cell.Length == 0) { continue; }
+            if (nextCells.Length == 0) { continue; }
 
-            foreach (pfqCell cells in cell)
+            foreach (pfqCell nextCell in nextCells)
             {
                 // The search stops once the end cell has been reached. The path is not guaranteed
                 // to be the cheapest one.
-                if (cells.pos == _endPos) { pathFound = true; finalCell = cells; }
-                pfqCellsToCheck.Add(cells);
+                if (nextCell.pos == _endPos) { pathFound = true; finalCell = nextCell; }
+                pfqCellsToCheck.Add(nextCell);
             }
             // Throws instead of returning when the frontier grows past the limit. Callers must
             // catch this for long or complicated routes.

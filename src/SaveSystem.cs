@@ -220,8 +220,8 @@ public class SaveSystem : MonoBehaviour
             // Drops the 5-character ".fact". The settings file also matches "*.fact", so it is
             // left out.
             if (file.Name == playerPrefsSaveFile) { continue; }
-            string fn = file.Name.Substring(0, file.Name.Length - 5);
-            saveFiles.Add(new SaveFile(fn, file.LastWriteTime.ToShortDateString() + " " + file.LastWriteTime.ToShortTimeString()));
+            string fileName = file.Name.Substring(0, file.Name.Length - 5);
+            saveFiles.Add(new SaveFile(fileName, file.LastWriteTime.ToShortDateString() + " " + file.LastWriteTime.ToShortTimeString()));
         }
 
         return saveFiles;

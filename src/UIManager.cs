@@ -137,29 +137,29 @@ public class UIManager : MonoBehaviour
 
         // Existing children are reused as rows. Rows beyond the file count are hidden, and missing
         // rows are instantiated from scrollViewItem.
-        int ScrollVieContentBaseElements = scrollViewContentObject.transform.childCount;
-        int FilesInFolderCount = files.Count;
+        int scrollViewContentCount = scrollViewContentObject.transform.childCount;
+        int filesInFolderCount = files.Count;
 
         scrollViewItem.gameObject.SetActive(true);
-        for (int i = FilesInFolderCount; i < ScrollVieContentBaseElements; i++)
+        for (int i = filesInFolderCount; i < scrollViewContentCount; i++)
         {
             scrollViewContentObject.transform.GetChild(i).gameObject.SetActive(false);
         }
 
-        for (int i = 0; i < FilesInFolderCount; i++)
+        for (int i = 0; i < filesInFolderCount; i++)
         {
-            ItemFileName sVItem;
-            if (ScrollVieContentBaseElements > i)
+            ItemFileName fileItem;
+            if (scrollViewContentCount > i)
             {
                 // Each reused child is assumed to carry an ItemFileName.
-                sVItem = scrollViewContentObject.transform.GetChild(i).GetComponent<ItemFileName>();
+                fileItem = scrollViewContentObject.transform.GetChild(i).GetComponent<ItemFileName>();
             }
             else
             {
-                sVItem = Instantiate(scrollViewItem, scrollViewContentObject.transform);
+                fileItem = Instantiate(scrollViewItem, scrollViewContentObject.transform);
             }
-            sVItem.SetValues(files[i].fileName, files[i].lastSave);
-            sVItem.gameObject.SetActive(true);
+            fileItem.SetValues(files[i].fileName, files[i].lastSave);
+            fileItem.gameObject.SetActive(true);
         }
     }
 
