@@ -433,9 +433,9 @@ public class BuildSystemBase : MonoBehaviour
             // running object, so it is not guaranteed to match between sessions.
             if (machine.UniqueID == 0)
             {
-                int test = machine.ItemPrefab.GetHashCode();
-                Debug.Log(string.Format("{0} missing a UniquePrefabId - creating one: {1}", machine.MachineName, test));
-                machine.UniqueID = test;
+                int hashCode = machine.ItemPrefab.GetHashCode();
+                Debug.Log(string.Format("{0} missing a UniquePrefabId - creating one: {1}", machine.MachineName, hashCode));
+                machine.UniqueID = hashCode;
             }
             if (machine.PrefabName == null || machine.PrefabName.Length < 3)
             {
@@ -508,9 +508,7 @@ public class BuildSystemBase : MonoBehaviour
     private void ConstructItem(Vector3 _placementPosition, Vector3 _placementOffset, Quaternion _placementRotation, int _selectedItemIndex, out PlacementResult plResult, bool forcePlacement = false)
     {
         Vector3 pos = _placementPosition + _placementOffset;
-        ConstructableMachineData ItemData = constructableData.constructableData[_selectedItemIndex];
-        MachineBase machine = null;
-        machine = this.CreateMachine(_selectedItemIndex, pos, _placementRotation);
+        MachineBase machine = this.CreateMachine(_selectedItemIndex, pos, _placementRotation);
 
         if (machine == null) { throw new Exception("No machine and no item to create"); }
         machine.StartOperating();
@@ -715,8 +713,6 @@ public class BuildSystemBase : MonoBehaviour
         offset *= this.worldCellSize;
         Vector3 pos = _pos + offset;
 
-        MachineBase machine = null;
-
         // A saved prefab reference that is no longer in the constructable list is matched by
         // MachineName instead; if neither matches, loading throws instead of skipping the machine.
         if(!constructableData.constructableData.Exists(mach=> mach.ItemPrefab == _itemData.ItemPrefab))
@@ -730,7 +726,7 @@ public class BuildSystemBase : MonoBehaviour
                 throw new Exception(string.Format("Saved Machine doesn't exist: {0}, {1}, {2}, {3}", _itemData.MachineName, _itemData.PrefabName, _itemData.UniqueID, _itemData.ItemPrefab));
             }
         }
-        machine = Instantiate(_itemData.ItemPrefab, pos, _rotation).GetComponent<MachineBase>();
+        MachineBase machine = Instantiate(_itemData.ItemPrefab, pos, _rotation).GetComponent<MachineBase>();
         // Speeds of zero or less mean no saved speed, so the prefab default is kept; the player
         // speed multiplier is applied by the machines each tick.
         if (_speed > 0)
@@ -780,7 +776,6 @@ public class BuildSystemBase : MonoBehaviour
         ExitPlacement();
         for (int i = 0; i < data.Machines.Length; i++)
         {
-            MachinesSaveData machine = data.Machines[i];
             this.BuildFromLoadedData(data.Machines[i]);
         }
         ClearVisual();

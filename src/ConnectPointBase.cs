@@ -39,13 +39,12 @@ public abstract class ConnectPointBase
             // Both coordinates snap to the nearest half cell, in world cells. For example, with a
             // cell size of 1, x = 1.52 becomes round(3.04) / 2 = 1.5. The y value is dropped so
             // that points at different heights share a key.
-            Vector3 temp = new()
+            return new Vector3
             {
                 x = Mathf.RoundToInt(position.x * 2 / worldCellSize) / 2f,
                 y = 0,  //connectionPoints.y has half block size on it => overrite to keep clean
                 z = Mathf.RoundToInt(position.z * 2 / worldCellSize) / 2f
             };
-            return temp;
         }
     }
     public Quaternion rotation

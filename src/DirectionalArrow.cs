@@ -31,12 +31,12 @@ public class DirectionalArrow : MonoBehaviour
         if (rod == null)
         {
             // rod object
-            rod = this.gameObject.transform.Find(("Rod")).gameObject;
+            rod = this.gameObject.transform.Find("Rod").gameObject;
         }
         if (sides == null)
         {
             // sides object
-            sides = this.gameObject.transform.Find(("Sides")).gameObject;
+            sides = this.gameObject.transform.Find("Sides").gameObject;
         }
         // The original scale is captured before Update shrinks it, so Refresh can restore it.
         rodOriginalScale = rod.transform.localScale;
@@ -90,7 +90,7 @@ public class DirectionalArrow : MonoBehaviour
         rodLenght = Mathf.Max(rodBounds.size.z, rodBounds.size.x);
         if(arrowMovingDirection == ArrowMovingDirection.In)
         {
-            endMovement = Vector3.zero - new Vector3(0,0,0);
+            endMovement = Vector3.zero;
             startMovement = endMovement + new Vector3(0, 0, -rodLenght);
             sidesLinesOffset.z = -0.5f;
             SetColor(rod,colorIn);
@@ -108,13 +108,13 @@ public class DirectionalArrow : MonoBehaviour
 
     private void SetColor(GameObject gameobj, Color color)
     {
-        Renderer[] rs = gameobj.GetComponentsInChildren<Renderer>();
-        for (int i = 0; i < rs.Length; i++)
+        Renderer[] renderers = gameobj.GetComponentsInChildren<Renderer>();
+        for (int i = 0; i < renderers.Length; i++)
         {
             // A new material per renderer keeps the colour change off the shared material.
-            Material m = new Material(rs[i].material);
-            m.color = color;
-            rs[i].material = m;
+            Material material = new Material(renderers[i].material);
+            material.color = color;
+            renderers[i].material = material;
         }
     }
 }

@@ -54,14 +54,12 @@ public class InputPoint : ConnectPointBase
     /// <returns></returns>
     private float minSpaceBack()
     {
-        float spaceBackTemp;
         // Starts at worldCellSize, so the result is never larger than one cell.
         float minspaceBack = worldCellSize;
 
         foreach (Item item in parentMachine.ItemsIn)
         {
-            spaceBackTemp = CalcSpace(item);
-            minspaceBack = System.Math.Min(minspaceBack, spaceBackTemp);
+            minspaceBack = System.Math.Min(minspaceBack, CalcSpace(item));
         }
 
         return minspaceBack;

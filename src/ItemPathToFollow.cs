@@ -88,7 +88,7 @@ public struct ItemPathToFollow
             // Steps counts both endpoints, so steps 4 adds two inner points at 1/3 and 2/3.
             for (int i = 1; i < steps - 1; i++)
             {
-                float per = (float)i / (float)(steps - 1);
+                float per = (float)i / (steps - 1);
                 // Slerp on the vectors from the centre keeps the points on the arc.
                 Vector3 nextPos = middleOfCircle + Vector3.Slerp(initialVector, endVector, per);
                 Quaternion rot = Quaternion.Slerp(pathStart.rotation, pathEnd.rotation, per);
@@ -132,7 +132,7 @@ public struct ItemPathToFollow
         PathPoint finalPoint = pathPoints[indexPoint];
 
         // as long as the points are not the same, we can interpolate
-        if (finalPoint.pathPos - initialPoint.pathPos != 0) percentBetweenPoints = (float)((itemPathPosition - initialPoint.pathPos) / (finalPoint.pathPos - initialPoint.pathPos));
+        if (finalPoint.pathPos - initialPoint.pathPos != 0) percentBetweenPoints = (itemPathPosition - initialPoint.pathPos) / (finalPoint.pathPos - initialPoint.pathPos);
         else percentBetweenPoints = 1;
 
         // All vector3's to perform operations in

@@ -13,8 +13,6 @@ public class LevelSaveData
 
     public LevelSaveData(List<ConstructedItems> constructedItems)
     {
-        occupancy = new ConstructedItems[constructedItems.Count];
-        // The array allocated above is immediately replaced by ToArray.
         occupancy = constructedItems.ToArray();
     }
 

@@ -196,21 +196,21 @@ public abstract class MachineBase : MonoBehaviour
             // Milliseconds since startup, floored, stored as float.
             int timeNow = Mathf.FloorToInt(Time.realtimeSinceStartup * 1000);
 
-            outputTimes.Add(((float) timeNow, totalItemsOutput));
-            inputTimes.Add(((float) timeNow, totalItemsInput));
+            outputTimes.Add((timeNow, totalItemsOutput));
+            inputTimes.Add((timeNow, totalItemsInput));
 
             if (inputTimes.Count > 1)
             {
                 // Rate over the window from the oldest sample: 30 items over 10 000 ms gives 30 /
                 // (10000/60000) = 180 per minute.
                 itemsInputedPerMinute =
-                    (totalItemsInput - inputTimes[0].totalItems) / ((timeNow - inputTimes[0].unixTime) / (1000 * 60f));
+                    (totalItemsInput - inputTimes[0].totalItems) / ((timeNow - inputTimes[0].milliseconds) / (1000 * 60f));
             }
 
             if (outputTimes.Count > 1)
             {
                 itemsOutputedPerMinute =
-                    (totalItemsOutput - outputTimes[0].totalItems) / ((timeNow - outputTimes[0].unixTime) / (1000 * 60f));
+                    (totalItemsOutput - outputTimes[0].totalItems) / ((timeNow - outputTimes[0].milliseconds) / (1000 * 60f));
             }
 
 
@@ -890,8 +890,8 @@ public abstract class MachineBase : MonoBehaviour
 
     protected bool isEmpty = true;
 
-    protected List<(float unixTime, int totalItems)> outputTimes = new List<(float unixTime, int totalItems)>();
-    protected List<(float unixTime, int totalItems)> inputTimes = new List<(float unixTime, int totalItems)>();
+    protected List<(float milliseconds, int totalItems)> outputTimes = new List<(float milliseconds, int totalItems)>();
+    protected List<(float milliseconds, int totalItems)> inputTimes = new List<(float milliseconds, int totalItems)>();
     private Coroutine speedTimer;
 
     // specific stuff for a single type of machine

@@ -66,8 +66,7 @@ public class OutputPoint : ConnectPointBase
     {
         if (inputPoint == null ) return false;
 
-        bool itemsent = inputPoint.ReceiveItem(itemtoSend);
-        return itemsent;
+        return inputPoint.ReceiveItem(itemtoSend);
     }
 
     public override bool CanConnectTo(ConnectPointBase other)

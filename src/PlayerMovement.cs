@@ -316,8 +316,7 @@ public class PlayerMovement : MonoBehaviour
         // The mouse delta moves the camera only while one of the mouse buttons is held.
         if (isHoldingMouseLookBtn || isHoldingMouseMoveBtn || isHoldingMouseActionBtn) 
         {
-            Vector2 _value = value.Get<Vector2>();
-            cameraRig.OnMouseMove(_value);
+            cameraRig.OnMouseMove(value.Get<Vector2>());
         }
     }
     public void OnRotateObj()

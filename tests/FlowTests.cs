@@ -18,8 +18,8 @@ public class FlowTests
         Assert.Equal(new[] { "Item-Plate" }, Enumerable.Range(4, 4).SelectMany(j => Play.At(3, j).ItemsIn).Select(i => i.itemName).Distinct());
         Assert.True(Play.Get<int>(destroyer, "totalItemsInput") > 10);
         Assert.True(destroyer.itemsInCount <= 2);
-        var samples = Play.Get<List<(float unixTime, int totalItems)>>(extractor, "outputTimes");
-        Assert.Equal((samples[^1].totalItems - samples[0].totalItems) / ((samples[^1].unixTime - samples[0].unixTime) / 60000f), Play.Get<float>(extractor, "itemsOutputedPerMinute"));
+        var samples = Play.Get<List<(float milliseconds, int totalItems)>>(extractor, "outputTimes");
+        Assert.Equal((samples[^1].totalItems - samples[0].totalItems) / ((samples[^1].milliseconds - samples[0].milliseconds) / 60000f), Play.Get<float>(extractor, "itemsOutputedPerMinute"));
         Assert.Equal(22, Play.Get<List<Item>>(ItemsBuffer.Instance, "allItems").Count);
         Assert.Empty(Engine.Errors);
     }
