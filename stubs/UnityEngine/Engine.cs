@@ -24,7 +24,7 @@ namespace UnityEngine
 
         public const float FrameTime = 0.02f;
 
-        static readonly List<(string name, System.Action build)> buildList = new List<(string, System.Action)>();
+        internal static readonly List<(string name, System.Action build)> buildList = new List<(string, System.Action)>();
         internal static readonly List<SceneData> loadedScenes = new List<SceneData>();
         internal static SceneData activeScene;
         static readonly SceneData keptScene = new SceneData { name = "DontDestroyOnLoad", buildIndex = -1 };

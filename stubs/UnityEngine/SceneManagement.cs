@@ -43,7 +43,16 @@ namespace UnityEngine.SceneManagement
         }
 
         // Single mode, at the end of the frame: only objects kept by DontDestroyOnLoad stay.
-        public static void LoadScene(int sceneBuildIndex) => Engine.singleLoad = sceneBuildIndex;
+        // An index that is not in the build list is logged and loads nothing.
+        public static void LoadScene(int sceneBuildIndex)
+        {
+            if (sceneBuildIndex < 0 || sceneBuildIndex >= Engine.buildList.Count)
+            {
+                Debug.Log($"Scene with build index {sceneBuildIndex} is not in the build list");
+                return;
+            }
+            Engine.singleLoad = sceneBuildIndex;
+        }
 
         public static AsyncOperation LoadSceneAsync(string sceneName, LoadSceneMode mode)
         {
